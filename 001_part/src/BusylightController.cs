@@ -16,7 +16,7 @@ internal sealed class BusylightController : TelephonyDeviceSession
             this.color = 1;
             return;
         }
-        if (ReleaseOwnership() && !fv)
+        if (GetSyncApproval() && !fv)
         {
             this.color = 1;
             bool illuminating;

@@ -1,5 +1,5 @@
 using System;
-internal sealed class StatusEventArgs: EventArgs
+public sealed class StatusEventArgs: EventArgs
 {
     private ChangeSource source;
     /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Threading;
+using GN.DeviceInterface;
+using GN.DeviceInterface.HID;
 
 internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 {

@@ -30,6 +30,7 @@ namespace DrateLor
             // The relative path is combined under the roaming application data folder of the
             // current user, so each user keeps separate settings.
             var validSettingsFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), settingsFilePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(validSettingsFilePath));
 
             screenLockAction = new ScreenLockAction();
             screenLockSettings = new ScreenLockSettings(validSettingsFilePath);

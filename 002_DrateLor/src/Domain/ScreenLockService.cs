@@ -74,20 +74,20 @@ namespace DrateLor.Domain
             this.deviceService.DeviceRemoved += OnDeviceRemoved;
         }
 
-        private void OnDeviceStateChanged(object sender, StateChangeEventArgs e)
+        private void OnDeviceStateChanged(object sender, StatusEventArgs e)
         {
             try
             {
                 var device = sender as IHidTelephonyDevice;
                 if (device != null)
                 {
-                    Logger.Write("State change envent from :" + device.Name + " Event: " + e.State + " value: " + e.Value);
+                    Logger.Write("State change envent from :" + device.Name + " Event: " + e.Source() + " value: " + e.Confirmed());
                 }
                 // Only the off-hook and on-hook states count, and only when their value is false;
                 // every other state change is logged and ignored.
-                if (e.State == StateId.TelephonyOffHook || e.State == StateId.TelephonyOnHook)
+                if (e.Source() == ChangeSource.TelephonyOffHook || e.Source() == ChangeSource.TelephonyOnHook)
                 {
-                    if ((e.Value) == false)
+                    if ((e.Confirmed()) == false)
                     {
                         // The lock runs off the device event thread because the delay blocks for
                         // up to DelayedLockInSec seconds. OnlyOnFaulted means the continuation
@@ -103,7 +103,7 @@ namespace DrateLor.Domain
                                 }
                             } 
                         }, TaskContinuationOptions.OnlyOnFaulted);
-                        Logger.Write("New lock action have been started: " + e.State + " " + e.Value);
+                        Logger.Write("New lock action have been started: " + e.Source() + " " + e.Confirmed());
                     }
                 }                    
             }

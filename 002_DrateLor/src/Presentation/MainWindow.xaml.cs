@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using Hardcodet.Wpf.TaskbarNotification;
 
 namespace DrateLor.Presentation
 {
@@ -45,7 +46,7 @@ namespace DrateLor.Presentation
         {
             // The hide is queued through the dispatcher so it runs after Closing returns, rather
             // than inside the close sequence.
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 TaskbarIcon.Visibility = Visibility.Visible;
                 TaskbarIcon.ShowBalloonTip("Contoso Screen Lock", "Is still running. Double-click to open.", Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
@@ -64,7 +65,7 @@ namespace DrateLor.Presentation
         private void OnClickExit(object sender, RoutedEventArgs e)
         {
             // Shutdown runs App.OnExit, which releases the single-instance mutex.
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
     }
 }

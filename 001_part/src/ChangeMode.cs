@@ -1,0 +1,6 @@
+/// <summary>
+/// The mode carried by a ModeEventArgs.
+/// </summary>
+internal enum ChangeMode
+{
+}

@@ -1,0 +1,10 @@
+namespace JabraHidTelephonyApi
+{
+    public static class ServiceFactory
+    {
+        public static IDeviceService CreateDeviceService()
+        {
+            return new DeviceService();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+internal static class TickSource
+{
+    /// <summary>
+    /// The current tick count.
+    /// </summary>
+    public static long mi()
+    {
+        return Environment.TickCount;
+    }
+}
