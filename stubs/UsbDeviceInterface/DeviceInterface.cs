@@ -40,7 +40,7 @@ namespace GN.DeviceInterface
 
         /// <summary>
         /// With reportAllDevices set, every attached device is reported; otherwise only the one a
-        /// scan names. The two ints are the read and write timeouts in ms.
+        /// scan names. With no headset attached, none of the callbacks is ever called.
         /// </summary>
         public GNDeviceInterface(bool reportAllDevices, GN_USB_DeviceAttachedCallback deviceAttached, GN_USB_DeviceRemovedCallback deviceRemoved,
             GN_USB_InputButtonDataCallback inputButtonData, GN_USB_InputValueDataCallback inputValueData, GN_USB_InputValueArrDataCallback inputValueArrData,
