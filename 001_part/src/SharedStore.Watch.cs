@@ -59,7 +59,6 @@ internal partial class SharedStore
     /// </summary>
     private void lm()
     {
-        stopWatching = false;
         changeWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, NewEventName());
         changeEvent = new AutoResetEvent(false);
         threadExitEvent = new AutoResetEvent(false);
