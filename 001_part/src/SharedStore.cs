@@ -37,8 +37,9 @@ internal partial class SharedStore : IDisposable
             isNewMutex = false;
         }
 
-        // The existing mutex is opened by name so that all processes share one lock.
-        if (!isNewMutex)
+        // When the constructor could not open the existing mutex, it is opened by name so that all
+        // processes share one lock.
+        if (!isNewMutex && mutex == null)
             mutex = Mutex.OpenExisting(mutexId);
 
         // Every process using the same name maps the same block. memorySize only matters for

@@ -204,10 +204,9 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				info.Usage = 0x0020;
 				info.ReportType = GN_USB_ReportType.INPUT_REPORT;
 
-				// GetUsageInfo takes info as an out argument, so the fields filled in above are
-				// not what the call is given. When the lookup fails, the hook input is treated as
-				// absolute.
-				if (this.DeviceApi.GN_USB_GetUsageInfo(out info) == GN_USB_RetCode.SUCCESS)
+				// GetUsageInfo looks up the usage named by the fields filled in above. When the
+				// lookup fails, the hook input is treated as absolute.
+				if (this.DeviceApi.GN_USB_GetUsageInfo(ref info) == GN_USB_RetCode.SUCCESS)
 				{
 					this.HookState = info.IsAbsolute;
 				}
@@ -231,7 +230,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				info.Usage = 0x002f;
 				info.ReportType = GN_USB_ReportType.INPUT_REPORT;
 
-				if (this.DeviceApi.GN_USB_GetUsageInfo(out info) == GN_USB_RetCode.SUCCESS)
+				if (this.DeviceApi.GN_USB_GetUsageInfo(ref info) == GN_USB_RetCode.SUCCESS)
 				{
 					// Without a successful lookup, MuteLampState keeps its earlier value.
 					this.MuteLampState = info.IsAbsolute;
@@ -285,7 +284,10 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				SharedAccessHandle = new Semaphore(1, 1, UniqueInstanceName, out createdNew);
 				if (!createdNew)
 				{
+					// The handle the constructor opened is closed once the existing object is open.
+					Semaphore createdHandle = SharedAccessHandle;
 					SharedAccessHandle = Semaphore.OpenExisting(UniqueInstanceName);
+					createdHandle.Dispose();
 				}
 			}
 			catch (Exception ex)

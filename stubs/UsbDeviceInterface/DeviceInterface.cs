@@ -104,11 +104,7 @@ namespace GN.DeviceInterface
 
         public GN_USB_RetCode GN_USB_InitializeInputButtonOnUsage(ushort deviceID, ushort usagePage, ushort usage) { return NoDevice; }
 
-        public GN_USB_RetCode GN_USB_GetUsageInfo(out GN_USB_UsageInfo info)
-        {
-            info = new GN_USB_UsageInfo();
-            return NoDevice;
-        }
+        public GN_USB_RetCode GN_USB_GetUsageInfo(ref GN_USB_UsageInfo info) { return NoDevice; }
 
         public GN_USB_RetCode GN_USB_SetButtonOutput(ushort deviceID, ushort usagePage, ushort usage, bool state, bool send) { return NoDevice; }
 
