@@ -30,7 +30,9 @@ namespace DrateLor.Application
             get { return model.DelayedLockInSec; }
             set
             {
-                model.DelayedLockInSec = value;
+                // The design time constructor has no service to write to.
+                if (model != null)
+                    model.DelayedLockInSec = value;
             }
         }
 
@@ -41,7 +43,8 @@ namespace DrateLor.Application
                 return model.LockAction; }
             set 
             {
-                model.LockAction = value;
+                if (model != null)
+                    model.LockAction = value;
             }
         }
 

@@ -123,15 +123,15 @@ namespace DrateLor.Domain
         /// </summary>
         private void StartLock()
         {
-            // This check happens outside the lock, so two triggers arriving together can both pass
-            // it before either sets the flag.
-            if (LockActionIsActiveFlag == true)
-            {
-                Logger.Write("Action is Ignored - Lock action is activ");
-                return; // if the action is running you can not run again
-            }
+            // The check and the set happen under one lock, so of two triggers arriving together
+            // only one passes.
             lock (this.thisLock)
             {
+                if (LockActionIsActiveFlag == true)
+                {
+                    Logger.Write("Action is Ignored - Lock action is activ");
+                    return; // if the action is running you can not run again
+                }
                 LockActionIsActiveFlag = true;
                 Logger.Write("New action started");
             }
@@ -239,13 +239,17 @@ namespace DrateLor.Domain
             }
             catch (Exception ex)
             {
-                // The catch block reads the device properties again, so it can throw if the same
-                // property access was what failed in the try block.
-                Logger.Write("Device exception : " + e.Device.Name);
-                Logger.Write("Firmvare     : " + e.Device.FirmwareVersion);
-                Logger.Write("SerialNumber : " + e.Device.SerialNumber);
-                Logger.Write("ProductId    : " + e.Device.ProductId);
-                Logger.Write("DeviceInstanceId : " + e.Device.DeviceInstanceId);
+                // The catch block reads the device properties again; if the same property access
+                // fails here, the first exception is still logged and reported below.
+                try
+                {
+                    Logger.Write("Device exception : " + e.Device.Name);
+                    Logger.Write("Firmvare     : " + e.Device.FirmwareVersion);
+                    Logger.Write("SerialNumber : " + e.Device.SerialNumber);
+                    Logger.Write("ProductId    : " + e.Device.ProductId);
+                    Logger.Write("DeviceInstanceId : " + e.Device.DeviceInstanceId);
+                }
+                catch (Exception) { }
                 Logger.Write(ex);
                 if (ReportError != null)
                 {
@@ -320,9 +324,8 @@ namespace DrateLor.Domain
                         }
                         else
                         {
-                            // DeleteValue with no second argument throws if the value is not
-                            // there.
-                            key.DeleteValue(RUNREGISTRYVALUE);
+                            // A value that is not there is nothing to delete.
+                            key.DeleteValue(RUNREGISTRYVALUE, false);
                             Logger.Write("Delete Key from Registy : DrateLor");
                         }
                     }
