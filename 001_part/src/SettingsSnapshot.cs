@@ -9,26 +9,26 @@ internal sealed class SettingsSnapshot
 {
     private int changeCount;
     private Dictionary<string, string> values = new Dictionary<string, string>();
-    public int og()
+    public int ChangeCount()
     {
         return changeCount;
     }
-    public void og(int value)
+    public void ChangeCount(int value)
     {
         changeCount = value;
     }
-    public Dictionary<string, string> oh()
+    public Dictionary<string, string> Values()
     {
         return values;
     }
     /// <summary>
-    /// Returns a copy of t that shares none of its values.
+    /// Returns a copy that shares none of the original's values.
     /// </summary>
-    public static SettingsSnapshot ka(SettingsSnapshot t)
+    public static SettingsSnapshot Copy(SettingsSnapshot original)
     {
         SettingsSnapshot copy = new SettingsSnapshot();
-        copy.changeCount = t.changeCount;
-        copy.values = new Dictionary<string, string>(t.values);
+        copy.changeCount = original.changeCount;
+        copy.values = new Dictionary<string, string>(original.values);
         return copy;
     }
 }

@@ -18,7 +18,7 @@ internal sealed class SharedSettings : SharedStore
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
         if (map != null)
-            ret = map.og();
+            ret = map.ChangeCount();
         return ret;
     }
     public string Label()
@@ -29,8 +29,8 @@ internal sealed class SharedSettings : SharedStore
         SettingsSnapshot map = ReadSnapshot();
         // Returns null when no entry or no label key exists, so callers must handle a missing
         // label.
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471406)))
-            ret = map.oh()[StringResources.GetString(254471406)];
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471406)))
+            ret = map.Values()[StringResources.GetString(254471406)];
         return ret;
     }
     public void Label(string value)
@@ -44,7 +44,7 @@ internal sealed class SharedSettings : SharedStore
         // Text fields are capped at 100 characters; 100 is accepted and 101 throws.
         if (value.Length > 100)
             throw new ArgumentOutOfRangeException(StringResources.GetString(254471406), StringResources.GetString(254471410));
-        ll(StringResources.GetString(254471406), value);
+        WriteValue(StringResources.GetString(254471406), value);
     }
     public Version FirmwareVersion()
     {
@@ -52,8 +52,8 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471379)))
-            ret = new Version(map.oh()[StringResources.GetString(254471379)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471379)))
+            ret = new Version(map.Values()[StringResources.GetString(254471379)]);
         return ret;
     }
     public void FirmwareVersion(Version value)
@@ -64,7 +64,7 @@ internal sealed class SharedSettings : SharedStore
             throw new ArgumentNullException(StringResources.GetString(254471379));
         // Stored as Version.ToString(), so the value read back compares equal to the value
         // written.
-        ll(StringResources.GetString(254471379), value.ToString());
+        WriteValue(StringResources.GetString(254471379), value.ToString());
     }
     public bool Enabled()
     {
@@ -72,15 +72,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471226)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471226)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471226)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471226)]);
         return ret;
     }
     public void Enabled(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471226), value.ToString());
+        WriteValue(StringResources.GetString(254471226), value.ToString());
     }
     public bool Blinking()
     {
@@ -88,15 +88,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471173)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471173)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471173)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471173)]);
         return ret;
     }
     public void Blinking(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471173), value.ToString());
+        WriteValue(StringResources.GetString(254471173), value.ToString());
     }
     public bool AlarmOn()
     {
@@ -104,15 +104,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471276)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471276)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471276)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471276)]);
         return ret;
     }
     public void AlarmOn(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471276), value.ToString());
+        WriteValue(StringResources.GetString(254471276), value.ToString());
     }
 
     public bool Locked()
@@ -121,15 +121,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471292)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471292)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471292)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471292)]);
         return ret;
     }
     public void Locked(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471292), value.ToString());
+        WriteValue(StringResources.GetString(254471292), value.ToString());
     }
     public string Title()
     {
@@ -137,8 +137,8 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471250)))
-            ret = map.oh()[StringResources.GetString(254471250)];
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471250)))
+            ret = map.Values()[StringResources.GetString(254471250)];
         return ret;
     }
     public void Title(string value)
@@ -150,7 +150,7 @@ internal sealed class SharedSettings : SharedStore
             value = string.Empty;
         if (value.Length > 100)
             throw new ArgumentOutOfRangeException(StringResources.GetString(254471250), StringResources.GetString(254471613));
-        ll(StringResources.GetString(254471250), value);
+        WriteValue(StringResources.GetString(254471250), value);
     }
     public bool Silent()
     {
@@ -158,15 +158,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471575)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471575)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471575)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471575)]);
         return ret;
     }
     public void Silent(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471575), value.ToString());
+        WriteValue(StringResources.GetString(254471575), value.ToString());
     }
     public string Description()
     {
@@ -174,8 +174,8 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471630)))
-            ret = map.oh()[StringResources.GetString(254471630)];
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471630)))
+            ret = map.Values()[StringResources.GetString(254471630)];
         return ret;
     }
     public void Description(string value)
@@ -186,7 +186,7 @@ internal sealed class SharedSettings : SharedStore
             value = string.Empty;
         if (value.Length > 100)
             throw new ArgumentOutOfRangeException(StringResources.GetString(254471630), StringResources.GetString(254471466));
-        ll(StringResources.GetString(254471630), value);
+        WriteValue(StringResources.GetString(254471630), value);
     }
     public bool Repeat()
     {
@@ -194,15 +194,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471429)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471429)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471429)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471429)]);
         return ret;
     }
     public void Repeat(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471429), value.ToString());
+        WriteValue(StringResources.GetString(254471429), value.ToString());
     }
     public string Tag()
     {
@@ -210,8 +210,8 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471548)))
-            ret = map.oh()[StringResources.GetString(254471548)];
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471548)))
+            ret = map.Values()[StringResources.GetString(254471548)];
         return ret;
     }
     public void Tag(string value)
@@ -222,7 +222,7 @@ internal sealed class SharedSettings : SharedStore
             value = string.Empty;
         if (value.Length > 100)
             throw new ArgumentOutOfRangeException(StringResources.GetString(254471548), StringResources.GetString(254471512));
-        ll(StringResources.GetString(254471548), value);
+        WriteValue(StringResources.GetString(254471548), value);
     }
     public bool Visible()
     {
@@ -230,15 +230,15 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471859)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471859)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471859)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471859)]);
         return ret;
     }
     public void Visible(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471859), value.ToString());
+        WriteValue(StringResources.GetString(254471859), value.ToString());
     }
     public bool Active()
     {
@@ -246,14 +246,14 @@ internal sealed class SharedSettings : SharedStore
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
         SettingsSnapshot map = ReadSnapshot();
-        if (map != null && map.oh().ContainsKey(StringResources.GetString(254471836)))
-            ret = Convert.ToBoolean(map.oh()[StringResources.GetString(254471836)]);
+        if (map != null && map.Values().ContainsKey(StringResources.GetString(254471836)))
+            ret = Convert.ToBoolean(map.Values()[StringResources.GetString(254471836)]);
         return ret;
     }
     public void Active(bool value)
     {
         if (SessionId() == Guid.Empty)
             throw new InvalidOperationException(StringResources.GetString(254471038));
-        ll(StringResources.GetString(254471836), value.ToString());
+        WriteValue(StringResources.GetString(254471836), value.ToString());
     }
 }

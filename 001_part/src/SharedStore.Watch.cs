@@ -8,7 +8,7 @@ internal partial class SharedStore
     /// Sets key to value in this session's snapshot and raises its change count, under the mutex,
     /// then wakes this store's watcher.
     /// </summary>
-    protected void ll(string key, string value)
+    protected void WriteValue(string key, string value)
     {
         try
         {
@@ -27,7 +27,7 @@ internal partial class SharedStore
                 SnapshotContainer container;
                 try
                 {
-                    container = serializer.kl(stream);
+                    container = serializer.Deserialize(stream);
                 }
                 catch (SerializationException)
                 {
@@ -35,15 +35,15 @@ internal partial class SharedStore
                     container = new SnapshotContainer();
                 }
                 SettingsSnapshot snapshot;
-                if (!container.oi().TryGetValue(SessionId(), out snapshot))
+                if (!container.Snapshots().TryGetValue(SessionId(), out snapshot))
                 {
                     snapshot = new SettingsSnapshot();
-                    container.oi()[SessionId()] = snapshot;
+                    container.Snapshots()[SessionId()] = snapshot;
                 }
-                snapshot.oh()[key] = value;
-                snapshot.og(snapshot.og() + 1);
+                snapshot.Values()[key] = value;
+                snapshot.ChangeCount(snapshot.ChangeCount() + 1);
                 stream.Position = 0;
-                serializer.kl(stream, container);
+                serializer.Serialize(stream, container);
             }
         }
         finally
@@ -57,7 +57,7 @@ internal partial class SharedStore
     /// Starts the watcher thread, which raises dataChanged whenever this session's change count
     /// moves.
     /// </summary>
-    private void lm()
+    private void StartWatching()
     {
         changeWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, NewEventName());
         changeEvent = new AutoResetEvent(false);
@@ -69,7 +69,7 @@ internal partial class SharedStore
     /// <summary>
     /// Asks the watcher thread to stop.
     /// </summary>
-    private void oq()
+    private void StopWatching()
     {
         stopWatching = true;
     }
@@ -80,14 +80,14 @@ internal partial class SharedStore
         try
         {
             SettingsSnapshot snapshot = ReadSnapshot();
-            int count = snapshot == null ? 0 : snapshot.og();
+            int count = snapshot == null ? 0 : snapshot.ChangeCount();
             while (!stopWatching)
             {
                 WaitHandle.WaitAny(handles, refreshTime);
                 if (stopWatching)
                     break;
                 snapshot = ReadSnapshot();
-                int current = snapshot == null ? 0 : snapshot.og();
+                int current = snapshot == null ? 0 : snapshot.ChangeCount();
                 if (current != count)
                 {
                     count = current;

@@ -57,7 +57,7 @@ internal partial class SharedStore : IDisposable
     public void Dispose()
     {
         // Runs first, before any handles are closed.
-        oq();
+        StopWatching();
 
         // Signals the change event so anything waiting on it wakes up before handles are released.
         if (changeEvent != null)
@@ -134,13 +134,13 @@ internal partial class SharedStore : IDisposable
                 {
                     // shared area contains some data - deserialize data block
                     var serializer = new SnapshotSerializer();
-                    SnapshotContainer container = serializer.kl(stream);
+                    SnapshotContainer container = serializer.Deserialize(stream);
                     // check if the shared area contains the current session identifier
-                    SettingsSnapshot t;
+                    SettingsSnapshot snapshot;
                     // The container is keyed by session id, so several sessions can share one
                     // memory block.
-                    if (container.oi().TryGetValue(SessionId(), out t))
-                        ret = SettingsSnapshot.ka(t);
+                    if (container.Snapshots().TryGetValue(SessionId(), out snapshot))
+                        ret = SettingsSnapshot.Copy(snapshot);
                 }
                 stream.Close();
             }
@@ -174,7 +174,7 @@ internal partial class SharedStore : IDisposable
         if (changeWaitHandle == null)
         {
             dataChanged += handler;
-            lm();
+            StartWatching();
         }
     }
     public void Unsubscribe(EventHandler handler)

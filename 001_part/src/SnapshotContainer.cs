@@ -7,7 +7,7 @@ using System.Collections.Generic;
 internal sealed class SnapshotContainer
 {
     private readonly Dictionary<Guid, SettingsSnapshot> snapshots = new Dictionary<Guid, SettingsSnapshot>();
-    public Dictionary<Guid, SettingsSnapshot> oi()
+    public Dictionary<Guid, SettingsSnapshot> Snapshots()
     {
         return snapshots;
     }

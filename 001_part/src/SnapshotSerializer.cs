@@ -7,11 +7,11 @@ using System.Runtime.Serialization.Formatters.Binary;
 internal sealed class SnapshotSerializer
 {
     private readonly BinaryFormatter formatter = new BinaryFormatter();
-    public SnapshotContainer kl(Stream stream)
+    public SnapshotContainer Deserialize(Stream stream)
     {
         return (SnapshotContainer)formatter.Deserialize(stream);
     }
-    public void kl(Stream stream, SnapshotContainer container)
+    public void Serialize(Stream stream, SnapshotContainer container)
     {
         formatter.Serialize(stream, container);
     }
