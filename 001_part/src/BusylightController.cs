@@ -8,35 +8,35 @@ internal sealed class BusylightController : TelephonyDeviceSession
     /// Probes the busy light once at construction to pick the colour index used for later state
     /// queries.
     /// </summary>
-    public BusylightController(string id, string path) : base(id, path)
+    public BusylightController(string deviceID, string appName) : base(deviceID, appName)
     {
-        // If fv is already set, the probe is skipped and colour 1 is kept.
-        if (fv)
+        // If BusylightProbeFailed is already set, the probe is skipped and colour 1 is kept.
+        if (BusylightProbeFailed)
         {
             this.color = 1;
             return;
         }
-        if (GetSyncApproval() && !fv)
+        if (GetSyncApproval() && !BusylightProbeFailed)
         {
             this.color = 1;
             bool illuminating;
-            GN_USB_RetCode duration = DeviceApi.GN_USB_GetBusylightState(DeviceInfo.DeviceID, this.color, out illuminating);
+            GN_USB_RetCode retValue = DeviceApi.GN_USB_GetBusylightState(DeviceInfo.DeviceID, this.color, out illuminating);
             // Colour 1 answered, so it stays selected.
-            if (duration == GN_USB_RetCode.GN_USB_Success)
+            if (retValue == GN_USB_RetCode.GN_USB_Success)
                 return;
 
-            // A blind-reader error sets fv, and the second probe below is skipped.
-            if (duration == GN_USB_RetCode.GN_USB_ERROR_BLIND_USB_READER)
-                fv = true;
+            // A blind-reader error sets BusylightProbeFailed, and the second probe below is skipped.
+            if (retValue == GN_USB_RetCode.GN_USB_ERROR_BLIND_USB_READER)
+                BusylightProbeFailed = true;
 
-            if (!fv)
+            if (!BusylightProbeFailed)
             {
                 // try another color to get correct configuration
                 this.color = 4;
-                duration = DeviceApi.GN_USB_GetBusylightState(DeviceInfo.DeviceID, this.color, out illuminating);
-                // Both colours failed, so fv is set and colour 4 stays stored.
-                if (duration != GN_USB_RetCode.GN_USB_Success)
-                    fv = true;
+                retValue = DeviceApi.GN_USB_GetBusylightState(DeviceInfo.DeviceID, this.color, out illuminating);
+                // Both colours failed, so BusylightProbeFailed is set and colour 4 stays stored.
+                if (retValue != GN_USB_RetCode.GN_USB_Success)
+                    BusylightProbeFailed = true;
             }
         }
     }

@@ -145,7 +145,7 @@ internal abstract class FenlarioClientBase
             OffHookState = !OffHookState;
         else
             return;
-        OnInputChanged(ChangeSource.TelephonyOffHook, new bool?(OffHookState));
+        OnInputChanged(ChangeSource.TelephonyOffHook, OffHookState);
     }
 
     protected void OnMuteChanged(bool value, bool absolute)
@@ -156,49 +156,49 @@ internal abstract class FenlarioClientBase
             MuteState = !MuteState;
         else
             return;
-        OnInputChanged(ChangeSource.Mute, new bool?(MuteState));
+        OnInputChanged(ChangeSource.Mute, MuteState);
     }
 
     protected void OnLineChanged(bool value)
     {
-        OnInputChanged(ChangeSource.Line, new bool?(value));
+        OnInputChanged(ChangeSource.Line, value);
     }
 
     protected void OnRejectCall(bool value)
     {
-        OnInputChanged(ChangeSource.RejectCall, new bool?(value));
+        OnInputChanged(ChangeSource.RejectCall, value);
     }
 
     protected void OnSpecialFunction(bool value)
     {
-        OnInputChanged(ChangeSource.SpecialFunction, new bool?(value));
+        OnInputChanged(ChangeSource.SpecialFunction, value);
     }
 
     protected void OnCallControl(bool value)
     {
-        OnInputChanged(ChangeSource.CallControl, new bool?(value));
+        OnInputChanged(ChangeSource.CallControl, value);
     }
 
     protected void OnRingerOnChanged(bool value)
     {
         SetRingerOnState(value);
-        OnInputChanged(ChangeSource.RingerOn, new bool?(value));
+        OnInputChanged(ChangeSource.RingerOn, value);
     }
 
     protected void OnRingerOffChanged(bool value)
     {
         SetRingerOffState(value);
-        OnInputChanged(ChangeSource.RingerOff, new bool?(value));
+        OnInputChanged(ChangeSource.RingerOff, value);
     }
 
     protected void OnProtocolStateChanged(bool value)
     {
-        OnInputChanged(ChangeSource.ProtocolState, new bool?(value));
+        OnInputChanged(ChangeSource.ProtocolState, value);
     }
 
     protected void OnProtocolSettingChanged(bool value)
     {
-        OnInputChanged(ChangeSource.ProtocolSetting, new bool?(value));
+        OnInputChanged(ChangeSource.ProtocolSetting, value);
     }
 
     protected void OnInputChanged(ChangeSource source, bool? value)

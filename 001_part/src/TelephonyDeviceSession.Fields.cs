@@ -9,7 +9,7 @@ internal partial class TelephonyDeviceSession : IHidTelephonyDevice
 	/// Set once a busy-light probe has met a blind reader or found no colour that answers; it is
 	/// static, so later probes in this process are skipped.
 	/// </summary>
-	protected static bool fv;
+	protected static bool BusylightProbeFailed;
 
 	protected object LockObject;
 	protected object InputLockObject;
@@ -29,8 +29,8 @@ internal partial class TelephonyDeviceSession : IHidTelephonyDevice
 	protected bool SendCallerIDSupported;
 	protected bool IsBusyLightSupported;
 	protected bool BusyLightState;
-	protected ushort off_hook_usage_page;
-	protected ushort transfer_mute_off_usage_page;
+	protected ushort LedUsagePage;
+	protected ushort TelephonyUsagePage;
 	protected bool Usage23Supported;
 	protected bool Usage42Supported;
 	protected bool Usage33Supported;
@@ -43,8 +43,8 @@ internal partial class TelephonyDeviceSession : IHidTelephonyDevice
 	protected bool RingerSupported;
 	protected bool RingerOnFeatureSupported;
 	protected bool RingerOffFeatureSupported;
-	protected bool HookState;
-	protected bool MuteLampState;
+	protected bool HookInputAbsolute;
+	protected bool MuteInputAbsolute;
 	protected bool CallActive;
 	protected bool HoldState;
 
@@ -58,7 +58,7 @@ internal partial class TelephonyDeviceSession : IHidTelephonyDevice
 	/// <summary>
 	/// The hook input reports an absolute state.
 	/// </summary>
-	public bool IsJackConnectionStateSupported { get { return HookState; } }
+	public bool IsJackConnectionStateSupported { get { return HookInputAbsolute; } }
 	/// <summary>
 	/// The device speaks the enhanced protocol.
 	/// </summary>

@@ -31,7 +31,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			}
 
 			///Populate device information in base class
-			SetProductId((int)this.DeviceInfo.ProductID);
+			SetProductId(this.DeviceInfo.ProductID);
 			SetProductName(this.DeviceInfo.DeviceName);
 			SetDeviceName(this.DeviceInfo.DeviceName);
 			SetSerialNumber(this.DeviceInfo.SerialNumber);
@@ -145,20 +145,20 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			// These pages must be set before the usage checks and output calls, which all address
 			// usages through them. The enhanced vendor pages replace the standard ones when the GN
 			// protocol is in use.
-			off_hook_usage_page = (EnhancedSupported) ? (ushort)0xFF40 : (ushort)0x0008;
-			transfer_mute_off_usage_page = (EnhancedSupported) ? (ushort)0xFF30 : (ushort)0x000B;
+			LedUsagePage = (EnhancedSupported) ? (ushort)0xFF40 : (ushort)0x0008;
+			TelephonyUsagePage = (EnhancedSupported) ? (ushort)0xFF30 : (ushort)0x000B;
 
 			///Validate the HID usages for this device to enable capabilities
-			Usage23Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0017, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage42Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x002A, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage33Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0021, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage9Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0009, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage32Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0020, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage25Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0019, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage24Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.off_hook_usage_page, 0x0018, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			RingerSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0x009E, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			Usage151Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0x0097, GN_USB_ReportType.INPUT_REPORT) == GN_USB_RetCode.SUCCESS;
-			UsageFFFCSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0xFFFC, GN_USB_ReportType.INPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage23Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0017, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage42Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x002A, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage33Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0021, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage9Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0009, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage32Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0020, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage25Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0019, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage24Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, this.LedUsagePage, 0x0018, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			RingerSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0x009E, GN_USB_ReportType.OUTPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			Usage151Supported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0x0097, GN_USB_ReportType.INPUT_REPORT) == GN_USB_RetCode.SUCCESS;
+			UsageFFFCSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0xFFFC, GN_USB_ReportType.INPUT_REPORT) == GN_USB_RetCode.SUCCESS;
 			// Ringer on and off are checked as feature reports on 0xFF60, not as output reports.
 			RingerOnFeatureSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, 0xFF60, 0x0001, GN_USB_ReportType.FEATURE_REPORT) == GN_USB_RetCode.SUCCESS;
 			RingerOffFeatureSupported = this.DeviceApi.GN_USB_CheckValidUsage(this.DeviceInfo.DeviceID, 0xFF60, 0x0002, GN_USB_ReportType.FEATURE_REPORT) == GN_USB_RetCode.SUCCESS;
@@ -200,7 +200,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			{
 				GN_USB_UsageInfo info = new GN_USB_UsageInfo();
 				info.DeviceID = this.DeviceInfo.DeviceID;
-				info.UsagePage = this.transfer_mute_off_usage_page;
+				info.UsagePage = this.TelephonyUsagePage;
 				info.Usage = 0x0020;
 				info.ReportType = GN_USB_ReportType.INPUT_REPORT;
 
@@ -208,17 +208,17 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				// lookup fails, the hook input is treated as absolute.
 				if (this.DeviceApi.GN_USB_GetUsageInfo(ref info) == GN_USB_RetCode.SUCCESS)
 				{
-					this.HookState = info.IsAbsolute;
+					this.HookInputAbsolute = info.IsAbsolute;
 				}
 				else
 				{
-					this.HookState = true;
+					this.HookInputAbsolute = true;
 				}
 				// Seeds the hook input only for absolute inputs on a device that is already off
 				// hook, so the first report is not read as a change.
-				if (this.HookState && this.OffHookState)
+				if (this.HookInputAbsolute && this.OffHookState)
 				{
-					this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.transfer_mute_off_usage_page, 0x0020);
+					this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.TelephonyUsagePage, 0x0020);
 				}
 			}
 
@@ -226,14 +226,14 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			{
 				GN_USB_UsageInfo info = new GN_USB_UsageInfo();
 				info.DeviceID = this.DeviceInfo.DeviceID;
-				info.UsagePage = this.transfer_mute_off_usage_page;
+				info.UsagePage = this.TelephonyUsagePage;
 				info.Usage = 0x002f;
 				info.ReportType = GN_USB_ReportType.INPUT_REPORT;
 
 				if (this.DeviceApi.GN_USB_GetUsageInfo(ref info) == GN_USB_RetCode.SUCCESS)
 				{
-					// Without a successful lookup, MuteLampState keeps its earlier value.
-					this.MuteLampState = info.IsAbsolute;
+					// Without a successful lookup, MuteInputAbsolute keeps its earlier value.
+					this.MuteInputAbsolute = info.IsAbsolute;
 				}
 			}
 
@@ -244,12 +244,12 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 
 			if (this.Usage151Supported && this.CallState_ClearSupported)
 			{
-				this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.transfer_mute_off_usage_page, 0x0097);
+				this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.TelephonyUsagePage, 0x0097);
 			}
 
 			if (this.Usage42Supported && this.CallState_AcceptSupported)
 			{
-				this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.transfer_mute_off_usage_page, 0x002A);
+				this.DeviceApi.GN_USB_InitializeInputButtonOnUsage(this.DeviceInfo.DeviceID, this.TelephonyUsagePage, 0x002A);
 			}
 
 			///Update unique instance name
@@ -351,7 +351,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			if (Usage23Supported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472208), GetApplicationName(), state));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0017, state, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0017, state, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472307), GetApplicationName(), state));
@@ -382,7 +382,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				if (Usage33Supported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472620), GetApplicationName(), mute));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0021, mute, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0021, mute, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472582), GetApplicationName(), mute));
@@ -396,7 +396,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				else if (Usage9Supported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472694), GetApplicationName(), mute));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0009, mute, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0009, mute, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472661), GetApplicationName(), mute));
@@ -426,7 +426,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				if (Usage24Supported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472458), GetApplicationName()));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0018, false, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0018, false, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472555), GetApplicationName()));
@@ -436,7 +436,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				if (RingerSupported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472514), GetApplicationName()));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0x009E, false, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0x009E, false, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472869), GetApplicationName()));
@@ -449,7 +449,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				if (Usage24Supported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472862), GetApplicationName()));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0018, true, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0018, true, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472958), GetApplicationName()));
@@ -459,7 +459,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				else if (RingerSupported)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472916), GetApplicationName()));
-					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0x009E, true, true);
+					GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0x009E, true, true);
 					if (retValue != GN_USB_RetCode.OK)
 					{
 						System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472758), GetApplicationName()));
@@ -470,7 +470,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			else if (RingerSupported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472916), GetApplicationName()));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, transfer_mute_off_usage_page, 0x009E, true, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, TelephonyUsagePage, 0x009E, true, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472758), GetApplicationName()));
@@ -480,7 +480,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			else if (Usage24Supported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472862), GetApplicationName()));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0018, true, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0018, true, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472958), GetApplicationName()));
@@ -503,7 +503,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			if (Usage32Supported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472814), GetApplicationName(), state));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0020, state, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0020, state, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254472781), GetApplicationName(), state));
@@ -525,7 +525,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			if (Usage25Supported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254473122), GetApplicationName(), state));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x0019, state, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x0019, state, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254473119), GetApplicationName(), state));
@@ -610,7 +610,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 			if (Usage42Supported)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254473386), GetApplicationName(), state));
-				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, off_hook_usage_page, 0x002A, state, true);
+				GN_USB_RetCode retValue = DeviceApi.GN_USB_SetButtonOutput(this.DeviceInfo.DeviceID, LedUsagePage, 0x002A, state, true);
 				if (retValue != GN_USB_RetCode.OK)
 				{
 					System.Diagnostics.Trace.WriteLine(string.Format(StringResources.GetString(254473356), GetApplicationName(), state));
@@ -665,11 +665,11 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 				catch (AbandonedMutexException) { }
 
 				///Get the telephony mode
-				byte tempByte;
-				GN_USB_RetCode retValue = this.DeviceApi.GN_USB_GetPreferredSoftphone(this.DeviceInfo.DeviceID, out tempByte);
+				byte preferredSoftphone;
+				GN_USB_RetCode retValue = this.DeviceApi.GN_USB_GetPreferredSoftphone(this.DeviceInfo.DeviceID, out preferredSoftphone);
 				// Nothing is changed when the preferred softphone is already 0x07 or the query
 				// fails.
-				if ((retValue == GN_USB_RetCode.SUCCESS) && (tempByte != 0x07))
+				if ((retValue == GN_USB_RetCode.SUCCESS) && (preferredSoftphone != 0x07))
 				{
 					bool settingsPermission = false;
 					bool endConfigModeRequired = false;
@@ -805,14 +805,14 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 								// are ignored, while line and reject reports always need a
 								// matching device ID.
 								if (IsInstance && deviceID != this.DeviceInfo.DeviceID) { break; }
-								OnInputChanged(value, HookState);
+								OnInputChanged(value, HookInputAbsolute);
 								break;
 							case 0x0021:
-								OnInputChanged(ChangeSource.Flash, new bool?(value));
+								OnInputChanged(ChangeSource.Flash, value);
 								break;
 							case 0x0024:
 								if (IsInstance && deviceID != this.DeviceInfo.DeviceID) { break; }
-								OnInputChanged(ChangeSource.Redial, new bool?(value));
+								OnInputChanged(ChangeSource.Redial, value);
 								break;
 							case 0x002A:
 								if (deviceID == this.DeviceInfo.DeviceID)
@@ -821,55 +821,55 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 								}
 								break;
 							case 0x002B:
-								OnInputChanged(ChangeSource.SpeakerPhone, new bool?(value));
+								OnInputChanged(ChangeSource.SpeakerPhone, value);
 								break;
 							case 0x002F:
-								OnMuteChanged(value, MuteLampState);
+								OnMuteChanged(value, MuteInputAbsolute);
 								break;
 							case 0x0050:
-								OnInputChanged(ChangeSource.SpeedDial, new bool?(value));
+								OnInputChanged(ChangeSource.SpeedDial, value);
 								break;
 							case 0xFFFD:
-								OnInputChanged(ChangeSource.VendorFunction, new bool?(value));
+								OnInputChanged(ChangeSource.VendorFunction, value);
 								break;
 							case 0x0070:
-								OnInputChanged(ChangeSource.VoiceMail, new bool?(value));
+								OnInputChanged(ChangeSource.VoiceMail, value);
 								break;
 							case 0x00B0:
-								OnInputChanged(ChangeSource.Key0, new bool?(value));
+								OnInputChanged(ChangeSource.Key0, value);
 								break;
 							case 0x00B1:
-								OnInputChanged(ChangeSource.Key1, new bool?(value));
+								OnInputChanged(ChangeSource.Key1, value);
 								break;
 							case 0x00B2:
-								OnInputChanged(ChangeSource.Key2, new bool?(value));
+								OnInputChanged(ChangeSource.Key2, value);
 								break;
 							case 0x00B3:
-								OnInputChanged(ChangeSource.Key3, new bool?(value));
+								OnInputChanged(ChangeSource.Key3, value);
 								break;
 							case 0x00B4:
-								OnInputChanged(ChangeSource.Key4, new bool?(value));
+								OnInputChanged(ChangeSource.Key4, value);
 								break;
 							case 0x00B5:
-								OnInputChanged(ChangeSource.Key5, new bool?(value));
+								OnInputChanged(ChangeSource.Key5, value);
 								break;
 							case 0x00B6:
-								OnInputChanged(ChangeSource.Key6, new bool?(value));
+								OnInputChanged(ChangeSource.Key6, value);
 								break;
 							case 0x00B7:
-								OnInputChanged(ChangeSource.Key7, new bool?(value));
+								OnInputChanged(ChangeSource.Key7, value);
 								break;
 							case 0x00B8:
-								OnInputChanged(ChangeSource.Key8, new bool?(value));
+								OnInputChanged(ChangeSource.Key8, value);
 								break;
 							case 0x00B9:
-								OnInputChanged(ChangeSource.Key9, new bool?(value));
+								OnInputChanged(ChangeSource.Key9, value);
 								break;
 							case 0x00BA:
-								OnInputChanged(ChangeSource.KeyStar, new bool?(value));
+								OnInputChanged(ChangeSource.KeyStar, value);
 								break;
 							case 0x00BB:
-								OnInputChanged(ChangeSource.KeyPound, new bool?(value));
+								OnInputChanged(ChangeSource.KeyPound, value);
 								break;
 							case 0x0097:
 								if (deviceID == this.DeviceInfo.DeviceID)
@@ -888,7 +888,7 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 					case 0x000C:
 						if (usage == 0x0107)
 						{
-							OnInputChanged(ChangeSource.ConsumerButton, new bool?(value));
+							OnInputChanged(ChangeSource.ConsumerButton, value);
 						}
 						break;
 					case 0xFF60:
@@ -906,16 +906,16 @@ internal partial class TelephonyDeviceSession : FenlarioClientBase, IDisposable
 						switch (usage)
 						{
 							case 0x0001:
-								OnInputChanged(ChangeSource.Button1, new bool?(value));
+								OnInputChanged(ChangeSource.Button1, value);
 								break;
 							case 0x0002:
-								OnInputChanged(ChangeSource.Button2, new bool?(value));
+								OnInputChanged(ChangeSource.Button2, value);
 								break;
 							case 0x0003:
-								OnInputChanged(ChangeSource.Button3, new bool?(value));
+								OnInputChanged(ChangeSource.Button3, value);
 								break;
 							case 0x0007:
-								OnInputChanged(ChangeSource.Button7, new bool?(value));
+								OnInputChanged(ChangeSource.Button7, value);
 								break;
 						}
 						break;
