@@ -31,7 +31,7 @@ namespace DrateLor.Tests
         {
             var args = new StatusEventArgs();
             args.Source(ChangeSource.TelephonyOffHook);
-            args.Confirmed(offHook);
+            args.Value(offHook);
             if (StateChanged != null)
                 StateChanged(this, args);
         }

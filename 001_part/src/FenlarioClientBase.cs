@@ -205,7 +205,7 @@ internal abstract class FenlarioClientBase
     {
         StatusEventArgs args = new StatusEventArgs();
         args.Source(source);
-        args.Confirmed(value);
+        args.Value(value);
         EventHandler<StatusEventArgs> handler = StateChanged;
         if (handler != null)
             handler(this, args);

@@ -3,9 +3,9 @@ public sealed class StatusEventArgs: EventArgs
 {
     private ChangeSource source;
     /// <summary>
-    /// Null means confirmation was not given either way.
+    /// The input's new state; null means none was reported.
     /// </summary>
-    private bool? confirmed;
+    private bool? value;
     public StatusEventArgs() {}
     /// <summary>
     /// Reports where a status change came from.
@@ -18,12 +18,12 @@ public sealed class StatusEventArgs: EventArgs
     {
         source = value;
     }
-    public bool? Confirmed()
+    public bool? Value()
     {
-        return confirmed;
+        return value;
     }
-    public void Confirmed(bool? value)
+    public void Value(bool? value)
     {
-        confirmed = value;
+        this.value = value;
     }
 }

@@ -81,13 +81,13 @@ namespace DrateLor.Domain
                 var device = sender as IHidTelephonyDevice;
                 if (device != null)
                 {
-                    Logger.Write("State change envent from :" + device.Name + " Event: " + e.Source() + " value: " + e.Confirmed());
+                    Logger.Write("State change envent from :" + device.Name + " Event: " + e.Source() + " value: " + e.Value());
                 }
                 // Only the off-hook and on-hook states count, and only when their value is false;
                 // every other state change is logged and ignored.
                 if (e.Source() == ChangeSource.TelephonyOffHook || e.Source() == ChangeSource.TelephonyOnHook)
                 {
-                    if ((e.Confirmed()) == false)
+                    if (e.Value() == false)
                     {
                         // The lock runs off the device event thread because the delay blocks for
                         // up to DelayedLockInSec seconds. OnlyOnFaulted means the continuation
@@ -103,7 +103,7 @@ namespace DrateLor.Domain
                                 }
                             } 
                         }, TaskContinuationOptions.OnlyOnFaulted);
-                        Logger.Write("New lock action have been started: " + e.Source() + " " + e.Confirmed());
+                        Logger.Write("New lock action have been started: " + e.Source() + " " + e.Value());
                     }
                 }                    
             }
