@@ -185,8 +185,8 @@ namespace DrateLor.Domain
         {
             // The delay is polled in 500 ms steps, so each second takes two steps and a cancel or
             // skip is seen within about half a second. Example: 15 s gives 30 steps.
-            int enumerator = DelayedLockInSec * 2; // 2 = one second
-            for (var index = 0; index < enumerator; ++index)
+            int steps = DelayedLockInSec * 2; // 2 = one second
+            for (var index = 0; index < steps; ++index)
             {
                 if (ActivateNowFlag == true || CancelActivateFlag == true)
                 {
@@ -268,9 +268,9 @@ namespace DrateLor.Domain
             {
                 AttachedDevices.Clear();
                 var jackOrQdAwareDevices = deviceService.AvailableDevices.Where(d => d.IsJackConnectionStateSupported || d.IsQDConnectionStateSupported);
-                foreach (var device in jackOrQdAwareDevices.Select(d => d.Name))
+                foreach (var deviceName in jackOrQdAwareDevices.Select(d => d.Name))
                 {
-                    AttachedDevices.Add(device);
+                    AttachedDevices.Add(deviceName);
                 }
             }
             catch (Exception ex)
@@ -340,8 +340,7 @@ namespace DrateLor.Domain
         {
             get
             {
-                var valus = new List<int>() { 0, 15 };
-                return valus;
+                return new List<int>() { 0, 15 };
             }
         }
 

@@ -23,11 +23,11 @@ namespace DrateLor.Presentation
         void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             string[] args = Environment.GetCommandLineArgs();
-            foreach (var t in args)
+            foreach (var arg in args)
             {
                 // Started with the /minimized argument, the app goes straight to the tray without
                 // the window showing.
-                if (t.Contains("/minimized"))
+                if (arg.Contains("/minimized"))
                 {
                     TaskbarIcon.Visibility = Visibility.Visible;
                     Hide();
