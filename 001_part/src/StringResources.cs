@@ -228,7 +228,7 @@ internal static partial class StringResources
                     streamKey = seedState;
                     seedState = 0;
 
-                    long ticks = TickSource.mi();
+                    long ticks = TickSource.TickCount();
                     streamKey ^= (int)ticks;
                     streamKey ^= seed ^ -2064110863 ^ delta;
                     streamKey ^= seed + -890570036 - delta + -~~-~-~-(-~~((178227882 ^ seed) + delta));

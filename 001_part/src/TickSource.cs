@@ -4,7 +4,7 @@ internal static class TickSource
     /// <summary>
     /// The current tick count.
     /// </summary>
-    public static long mi()
+    public static long TickCount()
     {
         return Environment.TickCount;
     }
