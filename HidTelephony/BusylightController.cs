@@ -25,7 +25,8 @@ internal sealed class BusylightController : TelephonyDeviceSession
             if (retValue == GN_USB_RetCode.GN_USB_Success)
                 return;
 
-            // A blind-reader error sets BusylightProbeFailed, and the second probe below is skipped.
+            // A blind-reader error sets BusylightProbeFailed, and the second probe below is
+            // skipped.
             if (retValue == GN_USB_RetCode.GN_USB_ERROR_BLIND_USB_READER)
                 BusylightProbeFailed = true;
 
